@@ -118,9 +118,7 @@ namespace Lesson35Test
 
         SHDocVw.InternetExplorer GetInternetExplorer()
         {
-            SHDocVw.ShellWindows shellWindows =
-                (SHDocVw.ShellWindows)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                new Guid("9BA05972-F6A8-11CF-A442-00A0C90A8F39")));
+            SHDocVw.ShellWindows shellWindows = new SHDocVw.ShellWindows();
             foreach (object obj in shellWindows)
             {
                 if (obj is SHDocVw.InternetExplorer)
@@ -198,6 +196,22 @@ namespace Lesson35Test
                     Assert.IsTrue(html.IndexOf("<a href=\"" + String.Format(FileNameTemplate, i) + "\">") >= 0);
                 }
                 Assert.IsTrue(html.IndexOf("<a href=\"\"") >= 0);
+            }
+        }
+        [TestMethod]
+        public void TestMissingPage()
+        {
+            using (WebClient client = new WebClient())
+            {
+                try
+                {
+                    client.DownloadString("http://127.0.0.1:8192/lesson/testhtml/missing.html");
+                    Assert.Fail("return OK");
+                }
+                catch (WebException e)
+                {
+                    Assert.AreEqual(HttpStatusCode.NotFound, ((HttpWebResponse)e.Response).StatusCode);
+                }
             }
         }
         /// <summary>
