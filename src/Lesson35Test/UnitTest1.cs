@@ -250,9 +250,11 @@ namespace Lesson35Test
                 WaitTillTimeout(() => ie.ReadyState == SHDocVw.tagREADYSTATE.READYSTATE_COMPLETE, 1000);
                 Assert.AreEqual("0", ie.Document.Title);
                 // The second request reuses the same full-screen window, so the wait and title
-                // check run against the ie already found rather than a new search.
+                // check run against the ie already found rather than a new search. Its ready state
+                // still reads complete for the first page until the new navigation starts, so the
+                // wait also waits for the second page's title.
                 html = client.DownloadString("http://127.0.0.1:8192/lesson/testhtml/testhtml1.html");
-                WaitTillTimeout(() => ie.ReadyState == SHDocVw.tagREADYSTATE.READYSTATE_COMPLETE, 1000);
+                WaitTillTimeout(() => ie.ReadyState == SHDocVw.tagREADYSTATE.READYSTATE_COMPLETE && ie.Document.Title == "1", 1000);
                 Assert.AreEqual("1", ie.Document.Title);
 
                 // Reset before polling so the loop below exits only when the search truly returns
