@@ -238,7 +238,7 @@ namespace Lesson35Test
                 // The full-screen browser must be absent at the start so that the one found next
                 // was opened by this request; Setup quits any left from a previous run.
                 Assert.IsNull(GetInternetExplorer());
-                string html = client.DownloadString("http://127.0.0.1:8192/lesson/testhtml/testhtml0.html");
+                client.DownloadString("http://127.0.0.1:8192/lesson/testhtml/testhtml0.html");
                 SHDocVw.InternetExplorer ie = null;
                 WaitTillTimeout(() => {
                     ie = GetInternetExplorer();
@@ -253,7 +253,7 @@ namespace Lesson35Test
                 // check run against the ie already found rather than a new search. Its ready state
                 // still reads complete for the first page until the new navigation starts, so the
                 // wait also waits for the second page's title.
-                html = client.DownloadString("http://127.0.0.1:8192/lesson/testhtml/testhtml1.html");
+                client.DownloadString("http://127.0.0.1:8192/lesson/testhtml/testhtml1.html");
                 WaitTillTimeout(() => ie.ReadyState == SHDocVw.tagREADYSTATE.READYSTATE_COMPLETE && ie.Document.Title == "1", 1000);
                 Assert.AreEqual("1", ie.Document.Title);
 
