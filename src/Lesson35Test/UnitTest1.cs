@@ -155,7 +155,7 @@ namespace Lesson35Test
                 }        
             }
             this.server = new WebServer("http://+:8192/lesson/");
-            this.server.AddService("testhtml", new HtmlViewer(Path.GetTempPath()));
+            this.server.AddService(AppPrefix, new HtmlViewer(Path.GetTempPath()));
         }
         [TestCleanup]
         public void Teardown()
