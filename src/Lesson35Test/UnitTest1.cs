@@ -218,9 +218,9 @@ namespace Lesson35Test
         /// Polls the condition every 100 ms and fails the test once more than the timeout in
         /// milliseconds has passed; a condition that is already true returns without sleeping.
         /// </summary>
-        void WaitTillTimeout(Func<bool> action, int timeout) {
+        void WaitTillTimeout(Func<bool> condition, int timeout) {
             DateTime start = DateTime.Now;
-            while (!action())
+            while (!condition())
             {
                 if (DateTime.Now - start > TimeSpan.FromMilliseconds(timeout))
                 {
